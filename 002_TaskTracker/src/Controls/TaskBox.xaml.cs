@@ -434,13 +434,13 @@ namespace TaskTracker.Controls
             // end 100 raised to 200 with progress 150 needs the end value set before the progress.
             try
             {
-                this.Task.ReportProgress(newTaskProgress);
+                this.Task.ReportProgress(newTaskProgress, false);
                 this.Task.ReportTaskValue(newTaskEndValue);
             }
             catch (ArgumentOutOfRangeException)
             {
                 this.Task.ReportTaskValue(newTaskEndValue);
-                this.Task.ReportProgress(newTaskProgress);
+                this.Task.ReportProgress(newTaskProgress, false);
             }
 
             // Re-running the setter refreshes the ID, title, status and colours, and rebuilds the

@@ -214,7 +214,7 @@ namespace Installer
                 MsgBox.Results answer = MsgBox.Results.No;
                 Dispatcher.Invoke((WF.MethodInvoker)delegate
                 {
-                    answer = MsgBox.Show(Properties.Resources.strAskToCloseRunningInstance,
+                    answer = MsgBox.Show(string.Format(Properties.Resources.strAskToCloseRunningInstance, AppName),
                                          Properties.Resources.strRunningAppInstanceDetected,
                                          MsgBox.Icons.Warn,
                                          MsgBox.Buttons.YesNo,
@@ -302,6 +302,7 @@ namespace Installer
                     }
                     // Cache record layout: a one-byte type tag, then an Int32 length
                     // (little-endian, from BinaryWriter), then the image bytes.
+                    Utility.CreateFolder(Path.Combine(strStoreFolder, "Cache"));
                     using( var fs = File.Create(Path.Combine(strStoreFolder, "Cache\\themeimg.bit")) )
                     using( var bw = new BinaryWriter(fs) )
                     {   bw.Write((byte)Utility.BIT.ThemeWallpaper);
@@ -446,7 +447,7 @@ namespace Installer
                 string fileToOpen = Path.Combine(tempFolder, Path.GetRandomFileName()+".html");
                 File.WriteAllBytes(fileToOpen, new byte[0]);
                 pathToApp = Interop.GetAssociatedApplication(fileToOpen);
-                var appIcon = Interop.GetIcon(pathToApp, fileLookup:true);
+                var appIcon = Interop.GetIcon(pathToApp);
                 File.Delete(fileToOpen);
                 if (appIcon!=null)
                 {
@@ -462,7 +463,7 @@ namespace Installer
             pathToApp = Path.Combine(pathToApp, @"Windows Media Player\wmplayer.exe");
             try
             {
-                ImageSource appIcon = File.Exists(pathToApp) ? Interop.GetIcon(pathToApp, fileLookup:true) : null;
+                ImageSource appIcon = File.Exists(pathToApp) ? Interop.GetIcon(pathToApp) : null;
                 if (appIcon!=null)
                 {
                     ShowThirdpartyApp(appIcon);
@@ -481,7 +482,7 @@ namespace Installer
                 // This icon is shown only when the associated program's path contains the name,
                 // compared without regard to case.
                 var appIcon = (pathToApp.IndexOf("WinRAR", StringComparison.OrdinalIgnoreCase) >= 0) ? 
-                              Interop.GetIcon(pathToApp, fileLookup:true) : null;
+                              Interop.GetIcon(pathToApp) : null;
                 File.Delete(fileToOpen);
                 if (appIcon!=null)
                 {
@@ -520,7 +521,7 @@ namespace Installer
                 // The success blink is slow, two seconds per half-cycle; the failure blink uses
                 // 200 ms.
                 BlinkAnimation.Duration = new Duration(new TimeSpan(0,0,2));
-                Animations.Storyboard.Begin();
+                Animations.Storyboard.Begin(lblAction);
             });
         }
         void ShowFailedStatus()
@@ -533,7 +534,7 @@ namespace Installer
                 lblAction.Foreground = Brushes.Red;
                 ActionShadow.Color = Colors.Red;
                 BlinkAnimation.Duration = new Duration(new TimeSpan(0,0,0,0, 200));
-                Animations.Storyboard.Begin();
+                Animations.Storyboard.Begin(lblAction);
             });
         }
         void ShowThirdpartyApp(ImageSource appIcon)

@@ -117,7 +117,7 @@ namespace Installer
             var barButtons = new Grid();
             // Under Aero the bar stays transparent so the glass shows through. Otherwise it is
             // WhiteSmoke and gets a 1px dark line along its top edge.
-            barButtons.Background = PlatformApi.UnderAero ?
+            barButtons.Background = DORLADOR.PlatformApi.UnderAero ?
                 Brushes.Transparent : Brushes.WhiteSmoke;
             DockPanel.SetDock(barButtons, Dock.Bottom);
             barButtons.MouseLeftButtonDown += (a, e) =>
@@ -131,7 +131,7 @@ namespace Installer
             buttonPanel.Orientation = Orientation.Horizontal;
             buttonPanel.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
             barButtons.Children.Add(buttonPanel);
-            if (!PlatformApi.UnderAero)
+            if (!DORLADOR.PlatformApi.UnderAero)
                 barButtons.Children.Add(new Rectangle()
                 {
                     Fill = Brushes.DarkGray,
@@ -227,7 +227,7 @@ namespace Installer
                     IconError;
                 panel.Children.Add(icon);
                 panel.Children.Add(textPanel);
-                if (PlatformApi.UnderAero)
+                if (DORLADOR.PlatformApi.UnderAero)
                 {
                     panel.Margin = new Thickness(1);
                     var r = new Grid();

@@ -300,9 +300,9 @@ namespace Installer
                         using( var thumb = Utility.GetThumbnail(bm, (int)(SystemParameters.PrimaryScreenWidth*Interop.DisplayScale)) )
                         byteArray = Utility.ToByteArray(thumb, ImageFormat.Png);
                     }
+                    Utility.CreateFolder(Path.Combine(strStoreFolder, "Cache"));
                     // Cache record layout: a one-byte type tag, then an Int32 length
                     // (little-endian, from BinaryWriter), then the image bytes.
-                    Utility.CreateFolder(Path.Combine(strStoreFolder, "Cache"));
                     using( var fs = File.Create(Path.Combine(strStoreFolder, "Cache\\themeimg.bit")) )
                     using( var bw = new BinaryWriter(fs) )
                     {   bw.Write((byte)Utility.BIT.ThemeWallpaper);

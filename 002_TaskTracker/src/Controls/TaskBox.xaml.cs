@@ -178,7 +178,7 @@ namespace TaskTracker.Controls
 
         public void Complete()
         {
-            this.Task.ReportProgress(this.Task.EndValue);
+            this.Task.ReportProgress(this.Task.EndValue, false);
             this.UpdateTaskStatus(true);
         }
 

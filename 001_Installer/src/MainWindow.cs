@@ -97,6 +97,8 @@ namespace Installer
 
         void InitiateInstallation()
         {
+            // The options panel is hidden once an installation starts, so Enter starts only one.
+            if (pnlOptions.Visibility != Visibility.Visible) return;
             // The options are read here on the UI thread, because the worker queued below cannot
             // touch WPF controls.
             bool deployPlugins = cbInstallPlugins.IsChecked.GetValueOrDefault();
@@ -155,7 +157,7 @@ namespace Installer
             try
             {
                 #region Preparations
-                CheckForRunningInstance(false);
+                if (!CheckForRunningInstance(false)) return;
                 ReportProgressStep();
                 // The icons go on their own thread so the half-second pauses between them do not
                 // delay deployment.
@@ -203,10 +205,11 @@ namespace Installer
         }
         /// <summary>
         /// The first pass asks the windows to close; after two seconds it calls itself with kill
-        /// set. This repeats until no process remains or the user answers No. The dialog is shown
-        /// through Dispatcher.Invoke, which blocks this worker thread until the user answers.
+        /// set. This repeats until no process remains or the user answers No, which closes the
+        /// window and returns false. The dialog is shown through Dispatcher.Invoke, which blocks
+        /// this worker thread until the user answers.
         /// </summary>
-        void CheckForRunningInstance(bool kill = false)
+        bool CheckForRunningInstance(bool kill = false)
         {
             var proc = DD::Process.GetProcessesByName(AppName);
             if (proc.Length > 0) // if a running instance is detected
@@ -230,8 +233,9 @@ namespace Installer
                     catch
                     {
                     }
+                    foreach (var p in proc) p.Close();
                     Thread.Sleep(2000);
-                    CheckForRunningInstance(true);    // recursively kill them
+                    return CheckForRunningInstance(true);    // recursively kill them
                 }
                 else
                 {
@@ -241,9 +245,11 @@ namespace Installer
                     {
                         Close();
                     });
+                    return false;
                 }
             }
             Dispatcher.Invoke((WF.MethodInvoker)(()=> lblAction.Text = Properties.Resources.strDeploying));
+            return true;
         }
         void DeployFiles(bool deployPlugins, bool deployUserReference, bool deployBackground)
         {
@@ -411,8 +417,8 @@ namespace Installer
                 regKey.SetValue("NoModify", 1, RegistryValueKind.DWord);
                 regKey.SetValue("NoRepair", 1, RegistryValueKind.DWord);
                 regKey.SetValue("Language", 0, RegistryValueKind.DWord);
-                // Stored as UTC ticks in a QWORD.
-                regKey.SetValue("InstallDate", DateTime.UtcNow.Ticks, RegistryValueKind.QWord);
+                // The program list reads it as a yyyyMMdd string.
+                regKey.SetValue("InstallDate", DateTime.Now.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture), RegistryValueKind.String);
                 regKey.SetValue("UninstallString", executable + " removeapp", RegistryValueKind.String);
                 regKey.SetValue("InstallLocation", targetLocation, RegistryValueKind.String);
                 if( isUpgrade == false )

@@ -141,9 +141,8 @@ namespace Installer
             #endregion The button bar
 
             #region Create the Buttons
-            // These fields are static and shared by every MsgBox, so they are cleared before this
-            // dialog creates its own buttons. Otherwise Escape could pick a button left over from
-            // an earlier box.
+            // Each box has its own buttons; those this layout does not use stay null, which is how
+            // Escape picks its choice.
             btnYes = btnNo = btnAbort = null;
             switch (buttons)
             {
@@ -309,7 +308,7 @@ namespace Installer
         #endregion Instance Methods
 
         #region Instance fields
-        public static WpfButton btnYes, btnNo, btnAbort;
+        public WpfButton btnYes, btnNo, btnAbort;
 
         #endregion Instance fields
     }

@@ -12,10 +12,10 @@ namespace Installer
     {
         public struct Margins
         {
-            public int Bottom;
             public int Left;
             public int Right;
             public int Top;
+            public int Bottom;
 
             public Margins(int left, int top, int right, int bottom)
             {

@@ -286,18 +286,19 @@ namespace Installer.DORLADOR
 		}
 		protected virtual IntPtr WndProc(IntPtr window, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
-			const int WM_ACTIVATE = 7;
-			const int WM_DEACTIVATE = 8;
+			// WM_ACTIVATE comes on every activation change. The low word of wParam is zero
+			// (WA_INACTIVE) when the window becomes inactive.
+			const int WM_ACTIVATE = 6;
 
-			// handled is never set and zero is returned, so every message, including these two,
+			// handled is never set and zero is returned, so every message, including this one,
 			// still reaches default processing.
 			switch (msg)
 			{
-				case WM_ACTIVATE:
+				case WM_ACTIVATE when ((long)wParam & 0xFFFF) != 0:
 					rcBackgroud.Opacity = 1;
 					BorderBrush = Utility.Brush(Utility.Transparency(AppColors.ContextMenuTextColor, 192));
 				break;
-				case WM_DEACTIVATE:
+				case WM_ACTIVATE:
 					// An inactive window dims its background, more strongly over real glass (0.35)
 					// than over the layered fallback (0.65).
 					rcBackgroud.Opacity = PlatformApi.TrueGlass ? 0.35 : 0.65;

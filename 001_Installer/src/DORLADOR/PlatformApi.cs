@@ -129,10 +129,10 @@ namespace Installer.DORLADOR
 		public struct Margins
 		{
 #pragma warning disable CS0649
-			public int Bottom;
 			public int Left;
 			public int Right;
 			public int Top;
+			public int Bottom;
 #pragma warning restore CS0649
 			public Margins(int left, int top, int right, int bottom)
 			{

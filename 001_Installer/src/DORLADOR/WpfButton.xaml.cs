@@ -150,7 +150,7 @@ namespace Installer.DORLADOR
 				return;
 			if((bool)e.NewValue) {
 				DisabledStyle.Visibility = Visibility.Hidden;
-				TextStyle.Color = BaseColor;
+				TextStyle.Color = System.Windows.Forms.ControlPaint.Dark(System.Drawing.Color.FromArgb(BaseColor.ToArgb()), 0.25f).ToWpf();
 				Opacity = 1;
 			} else {
 				DisabledStyle.Visibility = Visibility.Visible;

@@ -57,6 +57,14 @@ public class TaskTests
         Assert.Equal(85, parent.ImplicitProgress);
         Assert.Equal(85.0, parent.ImplicitPercentage);
         Assert.Equal(40.0, parent.Percentage);
+
+        // Progress counts from StartValue: a 10..20 task at 15 is half done, one at 10 not begun.
+        var ranged = new Task(10, 20) { Title = "Ranged" };
+        ranged.ReportProgress(15);
+        var unstarted = new Task(10, 20) { Title = "Unstarted" };
+        unstarted.ReportProgress(10);
+        ranged.Subtasks.Add(unstarted);
+        Assert.Equal((50.0, 50.0), (ranged.Percentage, ranged.ImplicitPercentage));
     }
 
     [Fact]

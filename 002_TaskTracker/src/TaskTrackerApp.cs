@@ -106,14 +106,24 @@ namespace TaskTracker
             {
             try
                 {
-                // Any failure, including a missing file on first run, is only logged.
+                // Any failure, including a missing file on first run, is only logged. A malformed
+                // task is logged and skipped, so the others still load and the next save keeps
+                // them.
                 using (var fileStream = File.OpenRead(StoreFile))
                 using (var gzipStream = new GZipStream(fileStream, CompressionMode.Decompress))
                 using (var streamReader = new StreamReader(gzipStream))
                     {
                     var tasks = new List<TaskTracker.Core.Task>();
                     foreach (String taskImage in streamReader.ReadToEnd().Split(ItemSeparator, true, true))
-                        TaskTracker.Core.Task.Parse(taskImage, tasks, Tasks);
+                        try
+                            {
+                            TaskTracker.Core.Task.Parse(taskImage, tasks, Tasks);
+                            }
+
+                        catch (Exception ex)
+                            {
+                            WriteErrorLogAsync(ex);
+                            }
                     }
                 }
 

@@ -16,8 +16,8 @@ namespace TaskTracker.Controls
         private TaskTracker.Core.Task task;
 
         /// <summary>
-        /// Shared by all boxes: a press sets the drag source, and a release anywhere on a box
-        /// clears it.
+        /// Shared by all boxes: a press sets the drag source, and a release anywhere on a box, or
+        /// entering a box with the button up, clears it.
         /// </summary>
         private static TaskBox movingItem;
 
@@ -100,6 +100,13 @@ namespace TaskTracker.Controls
 
             this.MouseEnter += (e, i) =>
             {
+                // A release off every box does not clear the drag source, so it is cleared when the
+                // pointer comes back without the button held.
+                if (i.LeftButton != MouseButtonState.Pressed)
+                {
+                    movingItem = null;
+                }
+
                 // Only saved boxes with the same parent task reorder. Unsaved boxes have a null
                 // Task.
                 if (movingItem == null || movingItem.Task == null || this.Task == null || !ReferenceEquals(movingItem.Task.ParentTask, this.Task.ParentTask))
@@ -115,9 +122,10 @@ namespace TaskTracker.Controls
 
                 // The index is taken before removal, so the moved box lands in the target's slot.
                 // With [A,B,C], dragging A onto C gives [B,C,A], and C onto A gives [C,A,B]. The
-                // model list gets the same remove and insert, which keeps it aligned only while
-                // its order matches the panel.
+                // model list gets the same remove and insert at the target task's own index there,
+                // since unsaved boxes in the panel have no task in it.
                 var index = container.Children.IndexOf(this);
+                var taskIndex = ((this.Task.ParentTask == null) ? TaskTrackerApp.Tasks : this.Task.ParentTask.Subtasks).IndexOf(this.Task);
 
                 container.Children.Remove(movingItem);
                 container.Children.Insert(index, movingItem);
@@ -125,12 +133,12 @@ namespace TaskTracker.Controls
                 if (this.Task.ParentTask == null)
                 {
                     TaskTrackerApp.Tasks.Remove(movingItem.Task);
-                    TaskTrackerApp.Tasks.Insert(index, movingItem.Task);
+                    TaskTrackerApp.Tasks.Insert(taskIndex, movingItem.Task);
                 }
                 else
                 {
                     this.Task.ParentTask.Subtasks.Remove(movingItem.Task);
-                    this.Task.ParentTask.Subtasks.Insert(index, movingItem.Task);
+                    this.Task.ParentTask.Subtasks.Insert(taskIndex, movingItem.Task);
                 }
             };
 

@@ -88,8 +88,8 @@ namespace TaskTracker.Core
                 // Each subtask's implicit progress is scaled to the part of this task's range that
                 // is still open, using integer division. For example, Progress 40, EndValue 100
                 // and two 0..100 subtasks at 50 and 100 give (100 - 40) * 150 / 200 = 45. The
-                // result is 40 + 45 = 85, capped at EndValue.
-                var subpercentages = (Subtasks.Count == 0) ? 0 : (EndValue - Progress) * Subtasks.Sum(t => t.ImplicitProgress) / Subtasks.Sum(t => t.EndValue - t.StartValue);
+                // result is 40 + 45 = 85, capped at EndValue. A subtask counts from its StartValue.
+                var subpercentages = (Subtasks.Count == 0) ? 0 : (EndValue - Progress) * Subtasks.Sum(t => t.ImplicitProgress - t.StartValue) / Subtasks.Sum(t => t.EndValue - t.StartValue);
                 return Math.Min(EndValue, Progress + subpercentages);
             }
         }
@@ -165,13 +165,13 @@ namespace TaskTracker.Core
         /// <summary>
         /// Gets the percentage of the task been completed.
         /// </summary>
-        public double Percentage => 100.0 * Progress / (EndValue - StartValue);
+        public double Percentage => 100.0 * (Progress - StartValue) / (EndValue - StartValue);
 
         /// <summary>
         /// Gets the implicit percentage of the task been completed, that is,
         /// how much of the task have been completed depending on the completation of its subtasks.
         /// </summary>
-        public double ImplicitPercentage => 100.0 * ImplicitProgress / (EndValue - StartValue);
+        public double ImplicitPercentage => 100.0 * (ImplicitProgress - StartValue) / (EndValue - StartValue);
 
         #endregion
         #region Methods ---------------------------------------------------------
@@ -267,9 +267,9 @@ namespace TaskTracker.Core
                 throw new ArgumentOutOfRangeException(nameof(progress));
             }
             Progress = offset;
-            // CompletedDate is recalculated on every report. It is cleared again if progress drops
-            // below EndValue.
-            CompletedDate = (IsCompleted) ? (DateTime?)DateTime.UtcNow.Date : null;
+            // CompletedDate is set on the report that completes the task and kept while it stays
+            // completed. It is cleared again if progress drops below EndValue.
+            CompletedDate = (IsCompleted) ? (DateTime?)(CompletedDate ?? DateTime.UtcNow.Date) : null;
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace TaskTracker.Core
             EndValue = endValue;
             // Changing EndValue can complete or un-complete the task without any progress change.
             // For example, lowering EndValue to the current Progress marks it completed today.
-            CompletedDate = (IsCompleted) ? (DateTime?)DateTime.UtcNow.Date : null;
+            CompletedDate = (IsCompleted) ? (DateTime?)(CompletedDate ?? DateTime.UtcNow.Date) : null;
         }
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace TaskTracker.Core
                 throw new ArgumentOutOfRangeException(nameof(endDate));
             }
             EndDate = endDate.Value.Date;
-            CompletedDate = (IsCompleted) ? (DateTime?)DateTime.UtcNow.Date : null;
+            CompletedDate = (IsCompleted) ? (DateTime?)(CompletedDate ?? DateTime.UtcNow.Date) : null;
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace TaskTracker.Core
         /// Gets the hash code of this task. The hashcode is calculated with the task ID and its title.
         /// </summary>
         /// <returns>The hash code of the task.</returns>
-        public override int GetHashCode() => (int)ID + Title.GetHashCode();
+        public override int GetHashCode() => (int)ID + (Title?.GetHashCode() ?? 0);
 
         /// <summary>
         /// Check if two Tasks are equal.

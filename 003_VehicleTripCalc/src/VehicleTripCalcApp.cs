@@ -110,8 +110,9 @@ namespace VehicleTripCalc
             {
             try
                 {
-                // Any failure, including a missing file on first run or a malformed record, is
-                // only logged. Unlike a failed save, the user is not told.
+                // Any failure, including a missing file on first run, is only logged. Unlike a
+                // failed save, the user is not told. A malformed record is logged and skipped, so
+                // the others still load and the next save keeps them.
                 using (var fileStream = File.OpenRead(StoreFile))
                 using (var gzipStream = new GZipStream(fileStream, CompressionMode.Decompress))
                 using (var streamReader = new StreamReader(gzipStream))
@@ -120,7 +121,20 @@ namespace VehicleTripCalc
                             .ReadToEnd()
                             .Split(ItemSeparator, true, true)
                             .Select(tripRecImage => new { tripRecImage, tripRecData = tripRecImage.Split(ItemPartSeparator, true, true) })
-                            .Select(e => VehicleTripRecord.FromKmAndLiters(e.tripRecData[0].ToDouble(), e.tripRecData[1].ToDouble(), new DateTime(e.tripRecData[2].ToLong())))
+                            .Select(e =>
+                                {
+                                try
+                                    {
+                                    return VehicleTripRecord.FromKmAndLiters(e.tripRecData[0].ToDouble(), e.tripRecData[1].ToDouble(), new DateTime(e.tripRecData[2].ToLong()));
+                                    }
+
+                                catch (Exception ex)
+                                    {
+                                    WriteErrorLogAsync(ex);
+                                    return null;
+                                    }
+                                })
+                            .Where(tripRecord => !(tripRecord is null))
                     );
                 }
 

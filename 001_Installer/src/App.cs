@@ -10,12 +10,12 @@ namespace Installer
     /// </summary>
     public class App : Application
     {
-        public static bool IsQuiteMode { get; private set; }
+        public static bool IsQuietMode { get; private set; }
 
         [STAThread]
         public static void Main(string[] args)
         {
-            IsQuiteMode = args.Any(arg => string.Equals(arg, "/quiet", StringComparison.OrdinalIgnoreCase));
+            IsQuietMode = args.Any(arg => string.Equals(arg, "/quiet", StringComparison.OrdinalIgnoreCase));
             new App().Run(new MainWindow());
         }
     }

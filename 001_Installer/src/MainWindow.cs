@@ -35,8 +35,8 @@ namespace Installer
                 // A package without the wallpaper is treated as an upgrade: the option is hidden
                 // and the estimated size is not written to the uninstall entry.
                 isUpgrade = true;
-                cbInstallBakground.IsChecked = false;
-                cbInstallBakground.Visibility = Visibility.Collapsed;
+                cbInstallBackground.IsChecked = false;
+                cbInstallBackground.Visibility = Visibility.Collapsed;
             }
 
             if (Utility.IsFileInResources("Product Reference.cdi") == false)
@@ -60,11 +60,11 @@ namespace Installer
                 (a, e)=>
                 {
                     // If silent deploy mode:
-                    if (App.IsQuiteMode)
+                    if (App.IsQuietMode)
                     {
                         // Silent mode never installs the wallpaper. It installs the reference only
                         // when the package contains it, whatever the checkboxes say.
-                        cbInstallBakground.IsChecked = false;
+                        cbInstallBackground.IsChecked = false;
                         cbInstallUserReference.IsChecked = Utility.IsFileInResources("Product Reference.cdi");
                         InitiateInstallation();
                     }
@@ -103,7 +103,7 @@ namespace Installer
             // touch WPF controls.
             bool deployPlugins = cbInstallPlugins.IsChecked.GetValueOrDefault();
             bool deployUserReference = cbInstallUserReference.IsChecked.GetValueOrDefault();
-            bool deployBackground = cbInstallBakground.IsChecked.GetValueOrDefault();
+            bool deployBackground = cbInstallBackground.IsChecked.GetValueOrDefault();
 
             pnlOptions.Visibility = Visibility.Collapsed;
             pnlProgress.Visibility = Visibility.Visible;
@@ -113,15 +113,13 @@ namespace Installer
         void InstallSpeedRunner(bool deployPlugins, bool deployUserReference, bool deployBackground)
         {
             string title = Properties.Resources.strNetFrameworkUpdate;
-            string requiredVersion = "4.6.1055";
+            string requiredVersion = Utility.NetFramework.RequiredVersion.ToString();
             #region Check for .Net Framework
             try
             {
                 title = Utility.NetFramework.LatestVersion.ToString();
-                requiredVersion = Utility.NetFramework.RequiredVersion.ToString();
                 // A version that is too low is thrown so it takes the same failure path as an
-                // error while reading versions. In that case the default title and the fallback
-                // required version above are shown.
+                // error while reading versions. In that case the default title above is shown.
                 if (Utility.NetFramework.LatestVersion < Utility.NetFramework.RequiredVersion)
                 {
                     throw new ArgumentException();
@@ -130,7 +128,7 @@ namespace Installer
             catch
             {
                 ShowFailedStatus();
-                Dispatcher.Invoke( (WF.MethodInvoker)delegate
+                Dispatcher.Invoke( delegate
                 {
                     MsgBox.Show(string.Format(Properties.Resources.strInstallNetFramework46, requiredVersion),
                                 title,
@@ -178,7 +176,7 @@ namespace Installer
                 Dispatcher.Invoke( ()=> this.Focus() );
                 // Keeps the success message visible for four seconds before the window closes.
                 Thread.Sleep(4000);
-                Dispatcher.Invoke( (WF.MethodInvoker)delegate
+                Dispatcher.Invoke( delegate
                 {
                     Close();
                 });
@@ -191,7 +189,7 @@ namespace Installer
                 // window stays open showing the failed status.
                 if( Environment.OSVersion.Version.Major >= 6 )
                 {
-                    Dispatcher.Invoke( (WF.MethodInvoker)delegate
+                    Dispatcher.Invoke( delegate
                     {
                         MsgBox.Show(Properties.Resources.strTryTurnOffUAC,
                                     Properties.Resources.strTurnOffUAC,
@@ -215,7 +213,7 @@ namespace Installer
             if (proc.Length > 0) // if a running instance is detected
             {
                 MsgBox.Results answer = MsgBox.Results.No;
-                Dispatcher.Invoke((WF.MethodInvoker)delegate
+                Dispatcher.Invoke(delegate
                 {
                     answer = MsgBox.Show(string.Format(Properties.Resources.strAskToCloseRunningInstance, AppName),
                                          Properties.Resources.strRunningAppInstanceDetected,
@@ -241,31 +239,31 @@ namespace Installer
                 {
                     // Releases only the Process handles; the running copies keep running.
                     foreach (var p in proc) p.Close();
-                    Dispatcher.Invoke((WF.MethodInvoker)delegate
+                    Dispatcher.Invoke(delegate
                     {
                         Close();
                     });
                     return false;
                 }
             }
-            Dispatcher.Invoke((WF.MethodInvoker)(()=> lblAction.Text = Properties.Resources.strDeploying));
+            Dispatcher.Invoke(()=> lblAction.Text = Properties.Resources.strDeploying);
             return true;
         }
         void DeployFiles(bool deployPlugins, bool deployUserReference, bool deployBackground)
         {
-            var strTargedLocation = GetTargetLocation();
+            var strTargetLocation = GetTargetLocation();
             var strStoreFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppName);
             Utility.CreateFolder(strStoreFolder);
 
             #region Demolish old deployment
-            if( Directory.Exists(strTargedLocation) )
+            if( Directory.Exists(strTargetLocation) )
             {
-                Utility.DeleteFiles(Path.Combine(strTargedLocation, "Cache\\icons.bit"));
-                Utility.DeleteFiles(Path.Combine(strTargedLocation, "taltetix.dll"));
-                Utility.DeleteFiles(Path.Combine(strTargedLocation, "SpeedCore.dll"));
-                Utility.DeleteFolder(Path.Combine(strTargedLocation, "ru"));
-                Utility.DeleteFolder(Path.Combine(strTargedLocation, "nl"));
-                Utility.DeleteFolder(Path.Combine(strTargedLocation, "Local"));
+                Utility.DeleteFiles(Path.Combine(strTargetLocation, "Cache\\icons.bit"));
+                Utility.DeleteFiles(Path.Combine(strTargetLocation, "taltetix.dll"));
+                Utility.DeleteFiles(Path.Combine(strTargetLocation, "SpeedCore.dll"));
+                Utility.DeleteFolder(Path.Combine(strTargetLocation, "ru"));
+                Utility.DeleteFolder(Path.Combine(strTargetLocation, "nl"));
+                Utility.DeleteFolder(Path.Combine(strTargetLocation, "Local"));
 
                 // The cached installer copy is removed from the store before the old Cache folder
                 // is moved into it.
@@ -273,18 +271,18 @@ namespace Installer
                 // Cache, Plugins and Resources are moved from the program folder into the per-user
                 // store, so data from an old deployment is kept. Plugins and resources are then
                 // deployed there.
-                Utility.MoveFolder(Path.Combine(strTargedLocation, "Cache"), Path.Combine(strStoreFolder,"Cache"));
-                Utility.MoveFolder(Path.Combine(strTargedLocation, "Plugins"), Path.Combine(strStoreFolder,"Plugins"));
-                Utility.MoveFolder(Path.Combine(strTargedLocation, "Resources"), Path.Combine(strStoreFolder, "Resources"));
+                Utility.MoveFolder(Path.Combine(strTargetLocation, "Cache"), Path.Combine(strStoreFolder,"Cache"));
+                Utility.MoveFolder(Path.Combine(strTargetLocation, "Plugins"), Path.Combine(strStoreFolder,"Plugins"));
+                Utility.MoveFolder(Path.Combine(strTargetLocation, "Resources"), Path.Combine(strStoreFolder, "Resources"));
             }
             #endregion
 
             #region Deploying
-            Utility.CreateFolder(strTargedLocation);
-            string finalPath = Path.Combine(strTargedLocation, "SpeedRunner.exe");
-            DeployGZip(strTargedLocation, "SpeedRunner.exe");
+            Utility.CreateFolder(strTargetLocation);
+            string finalPath = Path.Combine(strTargetLocation, "SpeedRunner.exe");
+            DeployGZip(strTargetLocation, "SpeedRunner.exe");
             #region deploy Product Reference.cdi
-            if( deployUserReference ) DeployFile( strTargedLocation, "Product Reference.cdi" );
+            if( deployUserReference ) DeployFile( strTargetLocation, "Product Reference.cdi" );
             else ReportProgressStep();
             #endregion
             #region deploy Background
@@ -293,9 +291,9 @@ namespace Installer
                 // Give a chance to downgrade the wallpaper quality
                 try 
                 { 
-                    DeployFile( strTargedLocation, "Background.jpg" );
+                    DeployFile( strTargetLocation, "Background.jpg" );
 
-                    var byteArray = File.ReadAllBytes( Path.Combine(strTargedLocation, "Background.jpg") );
+                    var byteArray = File.ReadAllBytes( Path.Combine(strTargetLocation, "Background.jpg") );
                     using( var bm = Utility.ToImage(byteArray) )
                     {
                         // The wallpaper is shrunk only when it is more than 20% wider than the
@@ -318,22 +316,21 @@ namespace Installer
                 }
                 catch 
                 {
-                    // Any wallpaper failure only tints the bar; the installation continues. The
-                    // cast to Func<Brush> is needed because the lambda returns the assigned brush.
-                    Dispatcher.Invoke( (Func<Brush>)(()=> pbProgress.Foreground = Brushes.Tomato) );
+                    // Any wallpaper failure only tints the bar; the installation continues.
+                    Dispatcher.Invoke( ()=> pbProgress.Foreground = Brushes.Tomato );
                 }
             }
             else ReportProgressStep();
             #endregion
             #region deploy Resources
-            string folder1 = Path.Combine(strStoreFolder, "Resources"),
-                   folder2 = Path.Combine(strStoreFolder, "Plugins");
-            Utility.CreateFolder(folder1);
-            Utility.CreateFolder(folder2);
+            string resources = Path.Combine(strStoreFolder, "Resources"),
+                   plugins = Path.Combine(strStoreFolder, "Plugins");
+            Utility.CreateFolder(resources);
+            Utility.CreateFolder(plugins);
 
-            string applications = Path.Combine(folder2, "Applications");
-            string extensions   = Path.Combine(folder2, "Extensions");
-            string widgets      = Path.Combine(folder2, "Widgets");
+            string applications = Path.Combine(plugins, "Applications");
+            string extensions   = Path.Combine(plugins, "Extensions");
+            string widgets      = Path.Combine(plugins, "Widgets");
             Utility.CreateFolder(applications);
             Utility.CreateFolder(extensions);
             Utility.CreateFolder(widgets);
@@ -366,26 +363,26 @@ namespace Installer
                 DeployPlugin(widgets, "YearClock.dll");
                 #region Deploy language cache
                 if( Utility.IsFileInResources("langcache.bit") )
-                    DeployFile( folder1, "langcache.bit" );
+                    DeployFile( resources, "langcache.bit" );
                 else
                     ReportProgressStep();
                 #endregion
 
                 #region Deploy SpellCheck packages
-                // folder2 is reused here for the dictionaries folder under Resources. It is
-                // created only when at least one dictionary is packaged.
-                folder2 = Path.Combine(folder1, "SpellDics");
+                // The dictionaries folder under Resources is created only when at least one
+                // dictionary is packaged.
+                string dictionaries = Path.Combine(resources, "SpellDics");
                 if (Utility.IsFileInResources("en.dic"))
                 {
-                    Utility.CreateFolder(folder2);
-                    DeployGZip(folder2, "en.dic");
+                    Utility.CreateFolder(dictionaries);
+                    DeployGZip(dictionaries, "en.dic");
                 }
                 else ReportProgressStep();
 
                 if (Utility.IsFileInResources("ru.dic"))
                 {
-                    Utility.CreateFolder(folder2);
-                    DeployGZip(folder2, "ru.dic");
+                    Utility.CreateFolder(dictionaries);
+                    DeployGZip(dictionaries, "ru.dic");
                 }
                 else ReportProgressStep();
                 #endregion
@@ -515,7 +512,7 @@ namespace Installer
         #region UI update helpers
         void ShowSuccessStatus()
         {
-            Dispatcher.Invoke( (WF.MethodInvoker)delegate
+            Dispatcher.Invoke( delegate
             {
                 SetTitle( Properties.Resources.strTitle );
                 AppIcon = SharedIcon;
@@ -532,7 +529,7 @@ namespace Installer
         }
         void ShowFailedStatus()
         {
-            Dispatcher.Invoke( (WF.MethodInvoker)delegate
+            Dispatcher.Invoke( delegate
             {
                 pbProgress.Foreground = Brushes.Tomato;
                 Animations.Storyboard.Stop();
@@ -545,7 +542,7 @@ namespace Installer
         }
         void ShowThirdpartyApp(ImageSource appIcon)
         {
-            Dispatcher.Invoke( (WF.MethodInvoker)delegate
+            Dispatcher.Invoke( delegate
             {
                 // Create inner image control object
                 Image img = new Image()
@@ -574,7 +571,7 @@ namespace Installer
         /// </summary>
         void ReportProgressStep(int steps = 1)
         {
-            Dispatcher.Invoke( (WF.MethodInvoker)delegate
+            Dispatcher.Invoke( delegate
             {
                 SetTitle("");
                 AppIcon = null;
@@ -589,16 +586,16 @@ namespace Installer
         {
             foreach( var fname in files )
             {
-                var fie1 = Path.Combine(folder, fname);
+                var dllFile = Path.Combine(folder, fname);
                 // A plugin shipped under a .dll name is written as .srp, for example
                 // TaskTracker.dll becomes TaskTracker.srp. Any leftover .dll of the same name is
                 // deleted first.
-                var fie2 = Path.Combine(folder, fname.Replace(".dll",".srp"));
+                var srpFile = Path.Combine(folder, fname.Replace(".dll",".srp"));
 
                 // Remove incompatible DLL version
-                if (File.Exists(fie1)) File.Delete(fie1);
+                if (File.Exists(dllFile)) File.Delete(dllFile);
                 // Deploy compatible SRP version
-                File.WriteAllBytes(fie2, Utility.GetFile(fname));
+                File.WriteAllBytes(srpFile, Utility.GetFile(fname));
                 ReportProgressStep();
             }
         }

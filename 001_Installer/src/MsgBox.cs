@@ -246,7 +246,7 @@ namespace Installer
             Content = dock;
 
             if (caption == "::msg") caption = Installer.Properties.Resources.strMessage;
-            Title = (string)caption;
+            Title = caption;
 
             SizeToContent = System.Windows.SizeToContent.WidthAndHeight;
 

@@ -58,16 +58,16 @@ namespace Installer.DORLADOR
 
             try
             {
-                string test_override = null;
+                string overrideText = null;
                 // A missing key leaves key null, and the empty catch then keeps the system glass
                 // colour.
                 using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\SpeedRunner"))
                 {
                     // The override is a signed decimal ARGB integer. Without the value, the
                     // default is the current colour, so nothing changes.
-                    test_override = key.GetValue("UI-General-OverrideAeroGlassColor", newglasscolor.ToString()).ToString();
+                    overrideText = key.GetValue("UI-General-OverrideAeroGlassColor", newglasscolor.ToString()).ToString();
                 }
-                if (int.TryParse(test_override, out newglasscolor))
+                if (int.TryParse(overrideText, out newglasscolor))
                 {
                     // An override equal to Transparent's ARGB value is treated as "no override".
                     if (newglasscolor != System.Drawing.Color.Transparent.ToArgb())
@@ -82,7 +82,6 @@ namespace Installer.DORLADOR
 
             float hue = skinningColor.GetHue();
             float saturation = skinningColor.GetSaturation();
-            float brightness = skinningColor.GetBrightness();
 
             GlassColorLight = Utility.ColorFromHSV(hue, saturation, .6);
             GlassColorLight2 = Utility.ColorFromHSV(hue, saturation, .9);

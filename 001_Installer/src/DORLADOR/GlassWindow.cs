@@ -11,7 +11,7 @@ namespace Installer.DORLADOR
 {
 	public class GlassWindow : Window
 	{
-		Rectangle rcBackgroud;
+		Rectangle rcBackground;
 		ContentControl overriddenContent;
 		Grid contentGrid;
 		DockPanel windowContent, szTitle, szT, szLeft, szLT, szLB, szL, szRight, szRT, szRB, szR, szB;
@@ -120,7 +120,7 @@ namespace Installer.DORLADOR
 
 			overriddenContent = new ContentControl();
 
-			rcBackgroud = new Rectangle { StrokeThickness = 0, Fill = Brushes.Transparent, Visibility = Visibility.Hidden };
+			rcBackground = new Rectangle { StrokeThickness = 0, Fill = Brushes.Transparent, Visibility = Visibility.Hidden };
 
 			szLeft = new DockPanel { Width = 6, Background = Brushes.Transparent };
 			DockPanel.SetDock(szLeft, Dock.Left);
@@ -206,7 +206,7 @@ namespace Installer.DORLADOR
 			windowContent.Children.Add(overriddenContent);
 
 			contentGrid = new Grid();
-			contentGrid.Children.Add(rcBackgroud);
+			contentGrid.Children.Add(rcBackground);
 			contentGrid.Children.Add(windowContent);
 
 			// Force setting the inherited content.
@@ -229,10 +229,10 @@ namespace Installer.DORLADOR
 				var backColor = Utility.Mix(AppColors.GlassColorLight2, AppColors.ContextMenuBackColor, 1 - Utility.ToGdi(AppColors.GlassColorLight2).GetSaturation() * 0.75F);
 				// Without DWM blur behind it, the background stays almost opaque (242 of 255).
 				// With real glass it is 144.
-				rcBackgroud.Fill = Utility.Brush(Utility.Transparency(backColor, PlatformApi.TrueGlass ? (byte)144 : (byte)242));
-				rcBackgroud.Visibility = Visibility.Visible;
+				rcBackground.Fill = Utility.Brush(Utility.Transparency(backColor, PlatformApi.TrueGlass ? (byte)144 : (byte)242));
+				rcBackground.Visibility = Visibility.Visible;
 			}
-			else rcBackgroud.Visibility = Visibility.Hidden;
+			else rcBackground.Visibility = Visibility.Hidden;
 
 			// This is the same alpha pair WndProc uses: 192 when active, 128 when inactive.
 			BorderBrush = Utility.Brush(Utility.Transparency(AppColors.ContextMenuTextColor, IsActive ? (byte)192 : (byte)128));
@@ -260,7 +260,7 @@ namespace Installer.DORLADOR
 			}
 			
 			ApplyAeroGlass();
-			HwndSource.FromHwnd(Handle).AddHook((HwndSourceHook)WndProc);
+			HwndSource.FromHwnd(Handle).AddHook(WndProc);
 			
 			SystemEvents.SessionSwitch += OnSessionSwitch;
 			SystemEvents.DisplaySettingsChanged += OnDisplaySettingsChanged;
@@ -295,13 +295,13 @@ namespace Installer.DORLADOR
 			switch (msg)
 			{
 				case WM_ACTIVATE when ((long)wParam & 0xFFFF) != 0:
-					rcBackgroud.Opacity = 1;
+					rcBackground.Opacity = 1;
 					BorderBrush = Utility.Brush(Utility.Transparency(AppColors.ContextMenuTextColor, 192));
 				break;
 				case WM_ACTIVATE:
 					// An inactive window dims its background, more strongly over real glass (0.35)
 					// than over the layered fallback (0.65).
-					rcBackgroud.Opacity = PlatformApi.TrueGlass ? 0.35 : 0.65;
+					rcBackground.Opacity = PlatformApi.TrueGlass ? 0.35 : 0.65;
 					BorderBrush = Utility.Brush(Utility.Transparency(AppColors.ContextMenuTextColor, 128));
 				break;
 			}

@@ -80,7 +80,7 @@ namespace Installer.DORLADOR
 
 		[DllImport("shell32", CharSet =CharSet.Unicode, PreserveSig = false)]
 		private static extern void SHCreateItemFromParsingName([In][MarshalAs(UnmanagedType.LPWStr)] string pszPath,
-			[In] IntPtr blintContextPtr, [In][MarshalAs(UnmanagedType.LPStruct)] Guid referenceID,
+			[In] IntPtr bindContextPtr, [In][MarshalAs(UnmanagedType.LPStruct)] Guid referenceID,
 			[MarshalAs(UnmanagedType.Interface, IidParameterIndex = 2)] out IShellItemImageFactory shellItem);
 
 		[DllImport("dwmapi", EntryPoint = "DwmGetColorizationColor")]

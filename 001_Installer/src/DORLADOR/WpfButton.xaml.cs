@@ -44,8 +44,7 @@ namespace Installer.DORLADOR
 			get => BaseStyle.Color;
 			set {
 				// Text is the base color darkened by 25%.
-				var col = System.Windows.Forms.ControlPaint.Dark(System.Drawing.Color.FromArgb(value.ToArgb()), 0.25f);
-                TextStyle.Color = Media::Color.FromArgb(col.A, col.R, col.G, col.B);
+                TextStyle.Color = System.Windows.Forms.ControlPaint.Dark(System.Drawing.Color.FromArgb(value.ToArgb()), 0.25f).ToWpf();
                 BaseStyle.Color = BorderStyle.Color = value;
 			}
 		}

@@ -83,26 +83,26 @@ namespace TaskTracker.Controls
                 this.TaskTitleEdit.Text = newTaskTitle;
             }
 
-            this.SizeChanged += (e, i) =>
+            this.SizeChanged += (s, e) =>
             {
                 this.UpdateTaskStatus();
             };
 
-            this.PreviewMouseLeftButtonDown += (e, i) =>
+            this.PreviewMouseLeftButtonDown += (s, e) =>
             {
                 movingItem = this;
             };
 
-            this.PreviewMouseLeftButtonUp += (e, i) =>
+            this.PreviewMouseLeftButtonUp += (s, e) =>
             {
                 movingItem = null;
             };
 
-            this.MouseEnter += (e, i) =>
+            this.MouseEnter += (s, e) =>
             {
                 // A release off every box does not clear the drag source, so it is cleared when the
                 // pointer comes back without the button held.
-                if (i.LeftButton != MouseButtonState.Pressed)
+                if (e.LeftButton != MouseButtonState.Pressed)
                 {
                     movingItem = null;
                 }

@@ -243,7 +243,7 @@ namespace TaskTracker.Core
             StartValue = startValue;
             EndValue = endValue;
             // Dates keep only their day; any time of day is dropped.
-            StartDate = StartDate = (startDate.HasValue) ? startDate.Value.Date : startDate;
+            StartDate = (startDate.HasValue) ? startDate.Value.Date : startDate;
             EndDate = (endDate.HasValue) ? endDate.Value.Date : endDate;
             Subtasks = new List<Task>();
         }
@@ -261,12 +261,12 @@ namespace TaskTracker.Core
             // replaces it. For example, Progress 30 with 20 gives 50 incrementally and 20
             // absolutely. Negative increments are accepted while the result stays within
             // StartValue..EndValue.
-            var offset = (incremental) ? Progress + progress : progress;
-            if (offset < StartValue || offset > EndValue)
+            var newProgress = (incremental) ? Progress + progress : progress;
+            if (newProgress < StartValue || newProgress > EndValue)
             {
                 throw new ArgumentOutOfRangeException(nameof(progress));
             }
-            Progress = offset;
+            Progress = newProgress;
             // CompletedDate is set on the report that completes the task and kept while it stays
             // completed. It is cleared again if progress drops below EndValue.
             CompletedDate = (IsCompleted) ? (DateTime?)(CompletedDate ?? DateTime.UtcNow.Date) : null;

@@ -120,12 +120,12 @@ namespace VehicleTripCalc
                         streamReader
                             .ReadToEnd()
                             .Split(ItemSeparator, true, true)
-                            .Select(tripRecImage => new { tripRecImage, tripRecData = tripRecImage.Split(ItemPartSeparator, true, true) })
-                            .Select(e =>
+                            .Select(tripRecImage => tripRecImage.Split(ItemPartSeparator, true, true))
+                            .Select(tripRecData =>
                                 {
                                 try
                                     {
-                                    return VehicleTripRecord.FromKmAndLiters(e.tripRecData[0].ToDouble(), e.tripRecData[1].ToDouble(), new DateTime(e.tripRecData[2].ToLong()));
+                                    return VehicleTripRecord.FromKmAndLiters(tripRecData[0].ToDouble(), tripRecData[1].ToDouble(), new DateTime(tripRecData[2].ToLong()));
                                     }
 
                                 catch (Exception ex)
